@@ -486,5 +486,24 @@ public class ChartOfAccounts<TAccount>(
         Guid businessId, string option,
         CancellationToken cancellationToken = default) =>
         Task.FromResult<TAccount?>(null);
+
+    /// <summary>
+    /// Finds the grouping account a frequently used account is created under. The base
+    /// implementation always returns <see langword="null"/>.
+    /// </summary>
+    public virtual Task<TAccount?> TryFindFrequentlyUsedParentAccountAsync(
+        Guid businessId, string option,
+        CancellationToken cancellationToken = default) =>
+        Task.FromResult<TAccount?>(null);
+
+    /// <summary>
+    /// Same lookup as TryFindFrequentlyUsedAccountAsync, but throws when nothing is found.
+    /// </summary>
+    /// <exception cref="InvalidOperationException">Thrown if no account is found for the option.</exception>
+    public virtual async Task<TAccount> FindFrequentlyUsedAccountAsync(
+        Guid businessId, string option,
+        CancellationToken cancellationToken = default) =>
+        await TryFindFrequentlyUsedAccountAsync(businessId, option, cancellationToken)
+        ?? throw new InvalidOperationException($"Account for option {option} not found.");
     #endregion
 }

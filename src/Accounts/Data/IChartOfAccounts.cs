@@ -162,3 +162,8 @@ public interface IChartOfAccounts<TAccount>
 		CancellationToken cancellationToken = default
 	);
 }
+
+/// <summary>
+/// The chart over the base Account type.
+/// </summary>
+public interface IChartOfAccounts : IChartOfAccounts<Account>;

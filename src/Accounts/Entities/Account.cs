@@ -1,4 +1,3 @@
-using ProjectLegolas.Accounts.Validation;
 using ProjectLegolas.Journal.Entities;
 using ProjectLegolas.Monetary;
 using Morabaa.X.Common.Core.Entities;

@@ -68,7 +68,7 @@ public class Journal<TTransaction, TJournalEntry>(ITransactionRepository<TTransa
     /// Mirrors AppendAsync but reports validation failures as a reason string. A missing
     /// chart-of-accounts service still throws, as do repository and posting errors.
     /// </summary>
-    public virtual async Task<(bool ok, string reason)> TryAppendAsync<TAccount>(TTransaction transaction, CancellationToken cancellationToken = default) where TAccount : Account
+    public virtual async Task<(bool success, string message)> TryAppendAsync<TAccount>(TTransaction transaction, CancellationToken cancellationToken = default) where TAccount : Account
     {
          if (!transaction.IsValid())
             return (false, "InvalidTransaction");
@@ -106,7 +106,7 @@ public class Journal<TTransaction, TJournalEntry>(ITransactionRepository<TTransa
     public virtual Task AppendAsync(TTransaction transaction, CancellationToken cancellationToken = default)
         => AppendAsync<Account>(transaction, cancellationToken);
 
-    public virtual Task<(bool ok, string reason)> TryAppendAsync(TTransaction transaction,
+    public virtual Task<(bool success, string message)> TryAppendAsync(TTransaction transaction,
         CancellationToken cancellationToken = default)
         => TryAppendAsync<Account>(transaction, cancellationToken);
 

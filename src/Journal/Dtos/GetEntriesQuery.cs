@@ -1,5 +1,4 @@
 using Morabaa.X.Common.Core.Extensions;
-using Morabaa.X.Common.Core.Filters;
 using ProjectLegolas.Accounts.Entities;
 using ProjectLegolas.Journal.Entities;
 using ProjectLegolas.ProfitCenters.Entities;

@@ -1,6 +1,5 @@
 using Morabaa.X.Common.Core.DTOs.Queries;
 using Morabaa.X.Common.Core.Extensions;
-using Morabaa.X.Common.Core.Filters;
 using ProjectLegolas.Accounts.Entities;
 using ProjectLegolas.Journal.Entities;
 using ProjectLegolas.ProfitCenters.Entities;

@@ -4,7 +4,7 @@ namespace ProjectLegolas.Journal.Dtos;
 /// <summary>
 /// Fields common to every transaction creation request.
 /// </summary>
-public interface ITransactionRequest<TTransaction> where TTransaction : Transaction
+public interface ITransactionRequest<TTransaction> : IBaseTransactionRequest<TTransaction> where TTransaction : Transaction
 {
     /// <summary>
     /// Nullable, so callers may leave the identifier unset.

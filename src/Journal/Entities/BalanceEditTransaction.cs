@@ -100,7 +100,7 @@ public class BalanceEditTransaction : Transaction
         }
     }
 
-    protected override (bool isValid, string message) IsValid<TTransaction, TRequest>(TRequest request)
+    protected override (bool IsValid, string Reason) IsValid<TTransaction, TRequest>(TRequest request)
     {
         if (request is not IBalanceEditRequest balanceEditRequest)
         {

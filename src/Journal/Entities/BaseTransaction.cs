@@ -1,4 +1,4 @@
-using Melrinix.X.Common.Core.Entities;
+using Morabaa.X.Common.Core.Entities;
 using ProjectLegolas.Journal.Dtos;
 using ProjectLegolas.Monetary;
 

@@ -1,9 +1,9 @@
 using System.Diagnostics.CodeAnalysis;
 using Vogen;
-[assembly: VogenDefaults(staticAbstractsGeneration: StaticAbstractsGeneration.None,
+[assembly: VogenDefaults(staticAbstractsGeneration: StaticAbstractsGeneration.Omit,
             underlyingType: typeof(long),
             throws: typeof(ValueObjectValidationException),
-            debuggerAttributes: DebuggerAttributeGeneration.DebuggerDisplayAndTypeProxy)]
+            debuggerAttributes: DebuggerAttributeGeneration.Full)]
 namespace ProjectLegolas.Journal.Entities;
 
 [ValueObject]

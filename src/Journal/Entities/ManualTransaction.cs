@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using ProjectLegolas.Journal.Dtos;
-using Melrinix.X.Common.Core.Entities;
+using Morabaa.X.Common.Core.Entities;
 using Vogen;
 using ProjectLegolas.Monetary;
 namespace ProjectLegolas.Journal.Entities;

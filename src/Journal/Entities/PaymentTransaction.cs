@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using ProjectLegolas.Accounts.Entities;
 using ProjectLegolas.Journal.Dtos;
-using Melrinix.X.Common.Core.Entities;
+using Morabaa.X.Common.Core.Entities;
 using Vogen;
 using ProjectLegolas.Monetary;
 using System.IO;

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Melrinix.X.Common.Core.Entities;
+using Morabaa.X.Common.Core.Entities;
 using ProjectLegolas.Accounts.Entities;
 using ProjectLegolas.Journal.Dtos;
 using ProjectLegolas.Monetary;
@@ -53,7 +53,7 @@ public class ReceiptTransaction : Transaction
     /// Returns short error codes instead of throwing, so callers can check a request without
     /// booking it.
     /// </summary>
-    protected override (bool isValid, string errorMessage) IsValid<TTransaction, TRequest>(TRequest request)
+    protected override (bool IsValid, string Reason) IsValid<TTransaction, TRequest>(TRequest request)
     {
         if (request is not IReceiptRequest receiptTransactionRequest)
         {

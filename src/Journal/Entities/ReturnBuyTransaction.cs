@@ -1,5 +1,5 @@
 using System;
-using Melrinix.X.Common.Core.Entities;
+using Morabaa.X.Common.Core.Entities;
 using ProjectLegolas.Accounts.Entities;
 using ProjectLegolas.Journal.Dtos;
 using ProjectLegolas.Monetary;
@@ -168,7 +168,7 @@ public class ReturnBuyTransaction : Transaction
     /// short code. Paid, Discount and Cost are each optional, but each must be positive when
     /// present.
     /// </summary>
-    protected override (bool isValid, string errorMessage) IsValid<TTransaction, TRequest>(TRequest request)
+    protected override (bool IsValid, string Reason) IsValid<TTransaction, TRequest>(TRequest request)
     {
         if (request is not IReturnBuyTransactionRequest returnBuyTransactionRequest)
         {

@@ -1,4 +1,4 @@
-using Melrinix.X.Common.Core.Entities;
+using Morabaa.X.Common.Core.Entities;
 using ProjectLegolas.Accounts.Entities;
 using ProjectLegolas.Journal.Dtos;
 using ProjectLegolas.Monetary;
@@ -156,7 +156,7 @@ public class ReturnSaleTransaction : Transaction, IEntity<TransactionId>
     /// Returns the first failed rule as a short code and never throws; an empty reason means the
     /// request passed.
     /// </summary>
-    protected override (bool isValid, string reason) IsValid<TTransaction, TRequest>(TRequest request)
+    protected override (bool IsValid, string Reason) IsValid<TTransaction, TRequest>(TRequest request)
     {
         if (request is not IReturnSaleTransactionRequest returnSaleTransactionRequest)
         {

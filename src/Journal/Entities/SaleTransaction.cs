@@ -1,5 +1,5 @@
 using System;
-using Melrinix.X.Common.Core.Entities;
+using Morabaa.X.Common.Core.Entities;
 using ProjectLegolas.Accounts.Entities;
 using ProjectLegolas.Journal.Dtos;
 using ProjectLegolas.Monetary;
@@ -177,7 +177,7 @@ public class SaleTransaction : Transaction, IEntity<TransactionId>
     /// Returns the first failed rule as a short code and never throws; an empty reason means the
     /// request passed. Currencies are not compared between amounts.
     /// </summary>
-    protected override (bool isValid, string reason) IsValid<TTransaction, TRequest>(TRequest request)
+    protected override (bool IsValid, string Reason) IsValid<TTransaction, TRequest>(TRequest request)
     {
         if (request is not ISaleTransactionRequest saleTransactionRequest)
         {
