@@ -121,10 +121,10 @@ public abstract class BaseTransaction : IDeletableEntity<TransactionId>
         Id = TransactionId.From(Ulid.NewUlid());
         BusinessId = request.BusinessId;
 
-        // Validate runs before SetProps and AppendJournalEntries, so a rejected request leaves
-        // only Id and BusinessId changed.
-        Validate<TTransaction, TRequest>(request); // Throws exception if invalid
+        // SetProps runs before Validate, because the types' rules read the copied properties; a
+        // rejected request leaves those set but appends no journal entries.
         SetProps<TTransaction, TRequest>(request);
+        Validate<TTransaction, TRequest>(request); // Throws exception if invalid
         AppendJournalEntries<TTransaction, TRequest>(request);
     }
 
