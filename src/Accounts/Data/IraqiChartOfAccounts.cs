@@ -139,7 +139,7 @@ public partial class IraqiChartOfAccounts<TAccount>(
                         new() { Name = "الخصومات المسموح بها", Number = "392" },
                         new() { Name = "الخصومات المكتسبة", Number = "492" },
                         new() { Name = "الإيرادات النقدية", Number = "41", IsTransactional = false, Children = [
-                           new() { Name = "إيرادات المبيعات السلعية", Number = "411" }
+                           new() { Name = "إيرادات المبيعات السلعية", Number = "4211" }
                         ]}
                     ]
                 },
