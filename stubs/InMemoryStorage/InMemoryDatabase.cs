@@ -6,6 +6,8 @@ using ProjectLegolas.Accounts.Data;
 using ProjectLegolas.Accounts.Entities;
 using ProjectLegolas.Journal.Data;
 using ProjectLegolas.Journal.Entities;
+using ProjectLegolas.ProfitCenters.Data;
+using ProjectLegolas.ProfitCenters.Entities;
 
 namespace InMemoryStorage;
 
@@ -14,6 +16,7 @@ public class InMemoryDatabase
     public List<Account> Accounts { get; } = [];
     public List<Transaction> Transactions { get; } = [];
     public List<JournalEntry> Entries { get; } = [];
+    public List<ProfitCenter> ProfitCenters { get; } = [];
 
     private int _pendingChanges;
 
@@ -52,5 +55,6 @@ public static class InMemoryStorageRegistration
         .AddSingleton(typeof(IAccountRepository<>), typeof(InMemoryAccountRepository<>))
         .AddSingleton(typeof(ITransactionRepository<>), typeof(InMemoryTransactionRepository<>))
         .AddSingleton<IJournalEntryRepository<JournalEntry>, InMemoryJournalEntryRepository>()
-        .AddSingleton<ITransactionNumberGenerator, InMemoryTransactionNumberGenerator>();
+        .AddSingleton<ITransactionNumberGenerator, InMemoryTransactionNumberGenerator>()
+        .AddSingleton<IProfitCenterRepository, InMemoryProfitCenterRepository>();
 }
