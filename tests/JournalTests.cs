@@ -236,15 +236,17 @@ public class JournalTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Append_GeneratesABlankNumberAndKeepsAGivenOne()
+    public async Task AppendAndTryAppend_GenerateABlankNumberAndKeepAGivenOne()
     {
         var generated = await OpenCash(10m);
-        var given = await Post<ManualTransactionRequest, ManualTransaction>(new ManualTransactionRequest
+        var given = BaseTransaction.From<ManualTransactionRequest, ManualTransaction>(new ManualTransactionRequest
         {
-            Number = "INV-7", Entries = Entries(cash, revenue)
+            BusinessId = caller.Business, Number = "INV-7", Entries = Entries(cash, revenue)
         });
 
+        Assert.Equal((true, string.Empty), await caller.Journal.TryAppendAsync(given));
         Assert.Equal(("1", "INV-7"), (generated.Number, given.Number));
+        Assert.Equal(["20 Debit", "10 Credit"], await Balances(cash, revenue));
     }
 
     private Task<SaleTransaction> PostSale() => Post<SaleTransactionRequest, SaleTransaction>(new SaleTransactionRequest
