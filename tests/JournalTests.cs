@@ -5,6 +5,7 @@ using ProjectLegolas.Journal.Data;
 using ProjectLegolas.Journal.Dtos;
 using ProjectLegolas.Journal.Entities;
 using ProjectLegolas.Monetary;
+using ProjectLegolas.ProfitCenters.Entities;
 
 namespace ProjectLegolas.Tests;
 
@@ -312,6 +313,19 @@ public class JournalTests : IAsyncLifetime
         Assert.Equal(first.JournalEntries, await journal.GetEntriesAsync(first.Id));
         Assert.Equal([first.JournalEntries[1], second.JournalEntries[1]],
             await journal.GetEntriesAsync(new GetEntriesQuery<JournalEntry> { AccountIds = [cash.Id] }));
+
+        var center = ProfitCenterId.New();
+        var third = BaseTransaction.From<OpeningBalanceRequest, OpeningBalanceTransaction>(new OpeningBalanceRequest
+        {
+            BusinessId = caller.Business, CaptialAccountId = capital.Id, NewAccountId = cash2.Id, Money = Usd(5m), BalanceState = D
+        });
+        third.JournalEntries[1].ProfitCenterId = center;
+        await journal.AppendAsync(third);
+        Assert.Equal([second, first], await Get(new() { AccountIds = [cash.Id] }));
+        Assert.Equal([third], await Get(new() { ProfitCenterIds = [center] }));
+        await journal.DeleteAsync(first);
+        Assert.Equal([third, second], await Get(new()));
+        Assert.Equal([third, second, first], await Get(new() { IncludeDeleted = true }));
     }
 
     [Fact]

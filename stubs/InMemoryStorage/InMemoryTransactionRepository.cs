@@ -26,8 +26,11 @@ public class InMemoryTransactionRepository<TTransaction>(InMemoryDatabase databa
     public IQueryable<TTransaction> GetQueryable()
         => database.Transactions.OfType<TTransaction>().Where(x => x.DeletedAt == null).AsQueryable();
 
+    /// <summary>
+    /// Hands the query every stored row of the type, deleted ones too; its GetFiltered decides.
+    /// </summary>
     public IQueryable<TTransaction> GetQueryable<TQuery>(TQuery query) where TQuery : IGetTransactionsQuery<TTransaction>
-        => InMemoryDatabase.Apply(GetQueryable(), query);
+        => InMemoryDatabase.Apply(database.Transactions.OfType<TTransaction>().AsQueryable(), query);
 
     /// <summary>
     /// Replaces the stored transaction that has the same id.

@@ -39,7 +39,10 @@ public class GetTransactionsQuery<TTransaction> : GetQuery<TTransaction, Transac
             .ConditionalWhere(TimestampGTE.HasValue, x => x.Timestamp >= TimestampGTE!.Value)
             .ConditionalWhere(TimestampLTE.HasValue, x => x.Timestamp <= TimestampLTE!.Value)
             .ConditionalWhere(CreatedAtGTE.HasValue, x => x.Id >= TransactionId.MinAt(CreatedAtGTE!.Value))
-            .ConditionalWhere(CreatedAtLTE.HasValue, x => x.Id <= TransactionId.MaxAt(CreatedAtLTE!.Value));
+            .ConditionalWhere(CreatedAtLTE.HasValue, x => x.Id <= TransactionId.MaxAt(CreatedAtLTE!.Value))
+            .ConditionalWhere(AccountIds != null, x => x.JournalEntries.Any(e => AccountIds!.Contains(e.AccountId)))
+            .ConditionalWhere(ProfitCenterIds != null, x => x.JournalEntries.Any(e => e.ProfitCenterId != null && ProfitCenterIds!.Contains(e.ProfitCenterId.Value)))
+            .ConditionalWhere(IncludeDeleted != true, x => x.DeletedAt == null);
     }
 
     /// <summary>
