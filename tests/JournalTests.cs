@@ -169,13 +169,14 @@ public class JournalTests : IAsyncLifetime
     [Fact]
     public async Task CurrencyExchange()
     {
+        await OpenCash(100m);
         await Post<CurrencyExchangeRequest, CurrencyExchangeTransaction>(new CurrencyExchangeRequest
         {
             SourceAccountId = cash.Id, CurrencyExchangeAccountId = exchange.Id, Money = Usd(100m), ExchangeRate = Rate
         });
 
-        Assert.Equal(["100 Debit", "100 Credit"], await Balances(cash, exchange));
-        Assert.Equal(("130000 Credit", "130000 Debit"), (await Balance(cash, "IQD"), await Balance(exchange, "IQD")));
+        Assert.Equal(["0 Credit", "100 Debit"], await Balances(cash, exchange));
+        Assert.Equal(("130000 Debit", "130000 Credit"), (await Balance(cash, "IQD"), await Balance(exchange, "IQD")));
     }
 
     private Task<OpeningBalanceTransaction> OpenCash(decimal amount, DateTimeOffset? timestamp = null, string? note = null)
@@ -256,16 +257,17 @@ public class JournalTests : IAsyncLifetime
     });
 
     [Fact]
-    public async Task DeleteAndRevert_RestoreTheBalances()
+    public async Task RevertRestoresTheBalancesAndDeleteKeepsThem_BothDelete()
     {
-        var deleted = await PostSale();
-        await journal.DeleteAsync(deleted);
-        Assert.Equal(["0 Credit", "0 Credit", "0 Credit"], await Balances(customer, revenue, cash));
-        Assert.Null(await journal.GetTransactionAsync<SaleTransaction>(deleted.Id));
-
         var reverted = await PostSale();
         await journal.RevertAsync<SaleTransaction, Account>(reverted);
         Assert.Equal(["0 Credit", "0 Credit", "0 Credit"], await Balances(customer, revenue, cash));
+        Assert.Null(await journal.GetTransactionAsync<SaleTransaction>(reverted.Id));
+
+        var deleted = await PostSale();
+        await journal.DeleteAsync(deleted);
+        Assert.Equal(["200 Debit", "300 Credit", "100 Debit"], await Balances(customer, revenue, cash));
+        Assert.Null(await journal.GetTransactionAsync<SaleTransaction>(deleted.Id));
 
         var unknownAccount = BaseTransaction.From<ManualTransactionRequest, ManualTransaction>(new ManualTransactionRequest
         {

@@ -185,7 +185,7 @@ public class TransactionTests
         var exchanged = Make<PaymentRequest, PaymentTransaction>(new PaymentRequest
         {
             BusinessId = Business, CashAccountId = Cash, PayeeAccountId = Customer, Money = Usd(100m),
-            ExchangeRate = new("IQD", 1300m), ExchangeAccountId = Exchange
+            ExchangeRate = new("IQD", 1300m), ExchangeAccountId = Exchange, Discount = 0m, ReceivedDiscountAccountId = Discount
         });
         Assert.Equal(new[]
         {
@@ -200,6 +200,10 @@ public class TransactionTests
         Assert.Equal("DiscountWithoutGivenDiscountId", Reason<PaymentRequest, PaymentTransaction>(new PaymentRequest
         {
             BusinessId = Business, Money = Usd(5m), Discount = 1m
+        }));
+        Assert.Equal("NegativeDiscount", Reason<PaymentRequest, PaymentTransaction>(new PaymentRequest
+        {
+            BusinessId = Business, Money = Usd(5m), Discount = -1m, ReceivedDiscountAccountId = Discount
         }));
         Assert.Equal("TargetCurrencyWithoutExchangeAccountId", Reason<PaymentRequest, PaymentTransaction>(new PaymentRequest
         {
@@ -220,7 +224,7 @@ public class TransactionTests
         var exchanged = Make<ReceiptRequest, ReceiptTransaction>(new ReceiptRequest
         {
             BusinessId = Business, CashAccountId = Cash, PayerAccountId = Customer, Money = Usd(100m),
-            ExchangeRate = new("IQD", 1300m), ExchangeAccountId = Exchange
+            ExchangeRate = new("IQD", 1300m), ExchangeAccountId = Exchange, Discount = 0m, GivenDiscountAccountId = Discount
         });
         Assert.Equal(new[]
         {
@@ -234,6 +238,10 @@ public class TransactionTests
         Assert.Equal("GivenDiscountWithoutDiscount", Reason<ReceiptRequest, ReceiptTransaction>(new ReceiptRequest
         {
             BusinessId = Business, Money = Usd(5m), Discount = 1m
+        }));
+        Assert.Equal("NegativeDiscount", Reason<ReceiptRequest, ReceiptTransaction>(new ReceiptRequest
+        {
+            BusinessId = Business, Money = Usd(5m), Discount = -1m, GivenDiscountAccountId = Discount
         }));
         Assert.Equal("TargetCurrencyWithoutExchangeAccountId", Reason<ReceiptRequest, ReceiptTransaction>(new ReceiptRequest
         {
@@ -283,7 +291,7 @@ public class TransactionTests
 
         Assert.Equal(new[]
         {
-            (Cash, D, 100m, "USD"), (Cash, C, 130000m, "IQD"), (Exchange, D, 130000m, "IQD"), (Exchange, C, 100m, "USD")
+            (Cash, C, 100m, "USD"), (Cash, D, 130000m, "IQD"), (Exchange, C, 130000m, "IQD"), (Exchange, D, 100m, "USD")
         }, Lines(exchange));
         Assert.Equal("ExchangeRate currency must not match Money currency", Reason<CurrencyExchangeRequest, CurrencyExchangeTransaction>(
             new CurrencyExchangeRequest { BusinessId = Business, Money = Usd(100m), ExchangeRate = Usd(2m) }));

@@ -201,12 +201,14 @@ public class Journal : IJournal
         .UpdateAsync(transaction, cancellationToken);
 
     /// <summary>
-    /// Balances are reverted before the transaction record is deleted. If the revert throws, the
-    /// record stays.
+    /// Deletes the transaction record only. The overload with an account type reverts the balances
+    /// first, and if the revert throws, the record stays.
     /// </summary>
     public virtual async Task DeleteAsync<TTransaction>(TTransaction transaction, CancellationToken cancellationToken = default) where TTransaction : Transaction, new()
     {
-        await DeleteAsync<Account, TTransaction>(transaction, cancellationToken);
+        await (ServiceProvider.GetService(typeof(ITransactionRepository<TTransaction>)) as ITransactionRepository<TTransaction>
+        ?? throw new InvalidOperationException($"No service found for {typeof(ITransactionRepository<TTransaction>)}"))
+        .DeleteAsync(transaction, cancellationToken);
     }
     public virtual async Task DeleteAsync<TAccount, TTransaction>(TTransaction transaction, CancellationToken cancellationToken = default) where TAccount : Account where TTransaction : Transaction, new()
     {
@@ -219,8 +221,8 @@ public class Journal : IJournal
     }
 
     /// <summary>
-    /// Undoes the balance effect of each journal entry and saves every touched account once. The
-    /// entries themselves are left in the journal repository.
+    /// Undoes the balance effect of each journal entry, saves every touched account once, then
+    /// deletes the transaction. The entries themselves are left in the journal repository.
     /// </summary>
     public virtual async Task RevertAsync<TTransaction, TAccount>(TTransaction transaction, CancellationToken cancellationToken = default) where TTransaction : Transaction, new() where TAccount : Account
     {
@@ -266,6 +268,8 @@ public class Journal : IJournal
         {
             await chartOfAccounts.UpdateAsync(account, cancellationToken);
         }
+
+        await DeleteAsync(transaction, cancellationToken);
     }
 
 

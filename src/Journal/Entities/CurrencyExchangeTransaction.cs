@@ -70,13 +70,13 @@ public class CurrencyExchangeTransaction : Transaction
             throw new ArgumentException("Request must be a CurrencyExchangeRequest", nameof(request));
 
         // The converted amount is derived from Money and the rate's currency and amount by
-        // Exchange; the source account gives it up and the exchange account takes it.
+        // Exchange; the exchange account gives it up and the source account takes it.
         var exchanged = ((Money)exchange.Money).Exchange((Money)exchange.ExchangeRate);
         // A non-blank request Type, trimmed, replaces the class name as the entries'
         // TransactionType.
         var transactionType = string.IsNullOrWhiteSpace(request.Type) ? nameof(CurrencyExchangeTransaction) : request.Type.Trim();
         _journalEntries.Clear();
-        // Debiting Money and crediting exchanged on the source account, then the reverse on the
+        // Crediting Money and debiting exchanged on the source account, then the reverse on the
         // exchange account, keeps each currency balanced: Money has one debit and one credit, and
         // so does exchanged.
         _journalEntries.Add(new JournalEntry
@@ -86,7 +86,7 @@ public class CurrencyExchangeTransaction : Transaction
             Money = Money,
             TransactionId =  Id,
             TransactionType = transactionType,
-            Type = JournalEntryType.Debit,
+            Type = JournalEntryType.Credit,
             Note = request.Note,
             Timestamp = Timestamp,
         });
@@ -98,7 +98,7 @@ public class CurrencyExchangeTransaction : Transaction
             Money = exchanged,
             TransactionId =  Id,
             TransactionType = transactionType,
-            Type = JournalEntryType.Credit,
+            Type = JournalEntryType.Debit,
             Note = request.Note,
             Timestamp = Timestamp,
         });
@@ -110,7 +110,7 @@ public class CurrencyExchangeTransaction : Transaction
             Money = exchanged,
             TransactionId =  Id,
             TransactionType = transactionType,
-            Type = JournalEntryType.Debit,
+            Type = JournalEntryType.Credit,
             Note = request.Note,
             Timestamp = Timestamp,
         });
@@ -122,7 +122,7 @@ public class CurrencyExchangeTransaction : Transaction
             Money = Money,
             TransactionId =  Id,
             TransactionType = transactionType,
-            Type = JournalEntryType.Credit,
+            Type = JournalEntryType.Debit,
             Note = request.Note,
             Timestamp = Timestamp,
         });

@@ -62,6 +62,10 @@ public class PaymentTransaction : Transaction
         {
             return (false, "DiscountWithoutGivenDiscountId");
         }
+        if (rRequest.Discount < 0)
+        {
+            return (false, "NegativeDiscount");
+        }
         // Reads the copied ExchangeRate, so this check depends on SetProps having run.
         if (this.ExchangeRate is not null && !this.ExchangeAccountId.HasValue)
         {
@@ -227,10 +231,9 @@ public class PaymentTransaction : Transaction
             Timestamp = this.Timestamp
         });
         // Received Discount Account is credited by the Discount
-        if (this.Discount is null)
+        if (this.Discount is null or <= 0)
         {
-            // Unlike the path without exchange, a non-null discount of zero or less still writes a
-            // credit line here.
+            // As in the path without exchange, a zero discount adds no discount line.
             return;
         }
         if (this.ReceivedDiscountAccountId is null)

@@ -88,6 +88,11 @@ public class ReceiptTransaction : Transaction
             {
                 return (false, "GivenDiscountWithoutDiscount");
             }
+
+            if (receiptTransactionRequest.Discount < 0m)
+            {
+                return (false, "NegativeDiscount");
+            }
         }
 
         // This reads the entity's own ExchangeRate and ExchangeAccountId properties, not the
@@ -195,8 +200,7 @@ public class ReceiptTransaction : Transaction
             Timestamp = Timestamp
         });
 
-        // A zero or negative discount writes no discount entry. The payer credit above has still
-        // added that value.
+        // A zero discount writes no discount entry; a negative one is rejected by IsValid.
         if (Discount is null or <= 0)
         {
             return;
@@ -223,7 +227,7 @@ public class ReceiptTransaction : Transaction
     /// <summary>
     /// Order of entries: Credit payer in the source currency, Debit the exchange account in the
     /// source currency, Credit the exchange account in the target currency, Debit cash in the
-    /// target currency, then Debit the discount account if a discount is set.
+    /// target currency, then Debit the discount account if a positive discount is set.
     /// </summary>
     protected virtual void AppendJournalEntriesWithExchange<TRequest>(TRequest request)
         where TRequest : IReceiptRequest
@@ -293,8 +297,8 @@ public class ReceiptTransaction : Transaction
             Timestamp = Timestamp
         });
 
-        // Unlike the single-currency path, any non-null discount is booked here, including zero.
-        if (Discount is null)
+        // As in the single-currency path, a zero discount is not booked.
+        if (Discount is null or <= 0)
         {
             return;
         }
