@@ -30,6 +30,7 @@ public class AccountTests
         account.Revert(credit);
         var reverted = account.Balances.Single();
         Assert.Equal((100m, 0m, 100m), (reverted.Debits, reverted.Credits, reverted.Net));
+        Assert.Equal(300_000, Enumerable.Range(0, 300_000).Select(_ => BalanceId.New()).Distinct().Count());
     }
 
     [Theory]

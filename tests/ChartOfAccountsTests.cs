@@ -20,8 +20,10 @@ public class ChartOfAccountsTests
         Assert.Equal(28, seeded.Length);
         Assert.Equal(seeded.Select(x => x.Number), caller.Chart.GetQueryable().Select(x => x.Number));
         Assert.Equal(caller.Find("18").Id, caller.Find("181").ParentId);
+        Assert.Equal(seeded.Length, seeded.Select(x => x.Number).Distinct().Count());
         Assert.Empty(await caller.Chart.SeedAsync(caller.Business));
         Assert.Equal(28, caller.Chart.GetQueryable().Count());
+        Assert.Equal(("18/1", "18/2"), ((await caller.AddAsync("18")).Number, (await caller.AddAsync("18")).Number));
     }
 
     [Fact]
@@ -37,6 +39,7 @@ public class ChartOfAccountsTests
         var second = await caller.AddAsync("9");
 
         Assert.Equal(("9/1", "9/2"), (first.Number, second.Number));
+        Assert.Equal(("9/1/1", "9/1/2"), ((await caller.AddAsync("9/1")).Number, (await caller.AddAsync("9/1")).Number));
         Assert.Equal(AccountNature.DebitNormal, second.Nature);
         Assert.Equal(root.Id, second.ParentId);
         await Assert.ThrowsAsync<InvalidDataException>(() => caller.Chart.AddAsync(new AddAccountRequest { BusinessId = caller.Business, Name = "Neither" }));

@@ -118,7 +118,7 @@ public partial class IraqiChartOfAccounts<TAccount>(
                                 new()
                                 {
                                     Name = "النقدية",
-                                    Number = "21",
+                                    Number = "21_1",
                                     IsTransactional = false,
                                     Children =
                                     [

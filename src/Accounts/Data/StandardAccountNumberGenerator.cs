@@ -89,13 +89,13 @@ public class StandardAccountNumberGenerator<TAccount>(IAccountRepository<TAccoun
 		{
 			// if have siblings then we can get the parent number and the current child count
 			var parts = existingParentChildren.Number.Split('/');
-			// Only a single slash is accepted, so a sibling whose number already holds a nested
-			// path like "1/2/3" throws instead of splitting.
-			if (parts.Length == 2)
-				return (parts[0], int.Parse(parts[1]));
-			throw new InvalidOperationException("Invalid account number.");
+			// The last part is the index and the rest is the parent path, so a nested sibling like
+			// "1/2/3" gives "1/2" and 3.
+			if (parts.Length >= 2)
+				return (string.Join('/', parts[..^1]), int.Parse(parts[^1]));
 		}
-		// if this is the first sibling then we can just fetch the parent number and the child count will be 0
+		// if this is the first sibling, or the siblings are seeded numbers without a slash (like "181"
+		// under "18"), then we can just fetch the parent number and the child count will be 0
 		var parentAccount =
 			await Repository.FindAsync(parentId, cancellationToken)
 			?? throw new InvalidOperationException("Parent account not found.");

@@ -7,11 +7,11 @@ namespace ProjectLegolas.Accounts.Entities;
 public readonly partial struct BalanceId
 {
     /// <summary>
-    /// Takes the first 8 hex digits of a new Guid, so the value always lies in 0 through 4294967295
-    /// (0xFFFFFFFF). It is never negative, and it is random rather than increasing.
+    /// Takes the first 15 hex digits of a new Guid, so the value always lies in 0 through
+    /// 0xFFFFFFFFFFFFFFF. It is never negative, and it is random rather than increasing.
     /// </summary>
     public static BalanceId New()
-        => From(long.Parse(Guid.NewGuid().ToString("N").Substring(0, 8),
+        => From(long.Parse(Guid.NewGuid().ToString("N").Substring(0, 15),
             System.Globalization.NumberStyles.HexNumber));
     public static bool operator >(BalanceId left, BalanceId right)
         => left.Value > right.Value;
