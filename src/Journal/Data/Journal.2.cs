@@ -212,12 +212,8 @@ public class Journal : IJournal
     }
     public virtual async Task DeleteAsync<TAccount, TTransaction>(TTransaction transaction, CancellationToken cancellationToken = default) where TAccount : Account where TTransaction : Transaction, new()
     {
+        // RevertAsync deletes the record once the balances are reverted.
         await RevertAsync<TTransaction, TAccount>(transaction, cancellationToken);
-
-        await (ServiceProvider.GetService(typeof(ITransactionRepository<TTransaction>)) as ITransactionRepository<TTransaction>
-        ?? throw new InvalidOperationException($"No service found for {typeof(ITransactionRepository<TTransaction>)}"))
-        .DeleteAsync(transaction, cancellationToken);
-
     }
 
     /// <summary>
